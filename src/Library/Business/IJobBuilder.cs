@@ -1,0 +1,7 @@
+namespace Elvaro.Deployment.API.Library.Business
+{
+	public interface IJobBuilder
+	{
+		void Build();
+	}
+}
