@@ -7,7 +7,9 @@ using Elvaro.Deployment.API.Library;
 using Elvaro.Deployment.API.Library.Business;
 using Elvaro.Deployment.API.Library.Core.Compression;
 using Elvaro.Deployment.API.MiddlewareComponents;
+using log4net.Config;
 using System;
+using System.IO;
 using System.Net.Http.Formatting;
 using System.Web.Http;
 
@@ -19,6 +21,8 @@ namespace Elvaro.Deployment.API
 
 		public void Start()
 		{
+			XmlConfigurator.Configure(new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Elvaro.Deployment.API.exe.config")));
+
 			var baseAddress = ElvaroSettings.GetSetting("PublishAddress");
 			WebApp = Microsoft.Owin.Hosting.WebApp.Start<Startup>(url: baseAddress);
 

@@ -2,12 +2,12 @@ namespace Elvaro.Deployment.API.Library.Business
 {
 	internal static class ApplicationConfiguration
 	{
-		internal const string CICredentialCryptographyMD5Hash = "<credential-md5-hash>";
+		internal static readonly string CICredentialCryptographyMD5Hash = ElvaroSettings.GetSetting(nameof(CICredentialCryptographyMD5Hash));
 
-		internal const string Daltato1 = "<package-zip-password>";
+		internal static readonly string Daltato1 = ElvaroSettings.GetSetting(nameof(Daltato1));
 
-		internal const string Daltato2 = "<artifact-password>";
+		internal static readonly string Daltato2 = ElvaroSettings.GetSetting(nameof(Daltato2));
 
-		internal const string CIHost = "http://ci.example";
+		internal static readonly string CIHost = ElvaroSettings.GetSetting(nameof(CIHost));
 	}
 }
