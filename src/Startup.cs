@@ -84,16 +84,15 @@ namespace Elvaro.Deployment.API
 		{
 			var zip7 = new Zip7();
 
-			var compresser = new ZipFileCompresser(
+			using (var compresser = new ZipFileCompresser(
 				zipFilePath: zip7.ProgramFilesZipPath,
 				encryption: Ionic.Zip.EncryptionAlgorithm.PkzipWeak,
-				Password: null);
-
-			compresser.ExtractAll(
-				outputPath: zip7.ProgramFilesDirectory,
-				action: Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
-
-			compresser.Dispose();
+				Password: null))
+			{
+				compresser.ExtractAll(
+					outputPath: zip7.ProgramFilesDirectory,
+					action: Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+			}
 		}
 	}
 }

@@ -25,7 +25,7 @@ namespace Elvaro.Deployment.API.Controllers
 					throw new UnauthorizedAccessException();
 				}
 
-				if (Uri.Compare(new Uri(ApplicationConfiguration.CIHost), new Uri(request.Command.PowerShell.URL), UriComponents.Host, UriFormat.SafeUnescaped, StringComparison.InvariantCultureIgnoreCase) != 0)
+				if (Uri.Compare(new Uri(ApplicationConfiguration.CIHost), new Uri(request.Command.PowerShell.URL), UriComponents.SchemeAndServer, UriFormat.SafeUnescaped, StringComparison.InvariantCultureIgnoreCase) != 0)
 				{
 					throw new UnauthorizedAccessException();
 				}

@@ -21,7 +21,7 @@ namespace Elvaro.Deployment.API.Tests
 
 		private readonly Startup Startup = new Startup();
 
-		private readonly HttpListener PackageServer = new HttpListener { Prefixes = { "http://localhost:9001/", "http://127.0.0.1:9001/" } };
+		private readonly HttpListener PackageServer = new HttpListener { Prefixes = { "http://localhost:9001/", "http://127.0.0.1:9001/", "http://localhost:9002/" } };
 
 		private const string Credential = "sample-credential";
 
@@ -69,12 +69,13 @@ namespace Elvaro.Deployment.API.Tests
 		}
 
 		[Fact]
-		public async Task DeploymentRefusesAWrongCredentialAndAnotherHost()
+		public async Task DeploymentRefusesAWrongCredentialAndAnotherHostOrPort()
 		{
 			var download = ServePackage(string.Empty);
 
 			Assert.Equal(HttpStatusCode.InternalServerError, (await Deploy("wrong-credential", PackageUrl, null)).StatusCode);
 			Assert.Equal(HttpStatusCode.InternalServerError, (await Deploy(Credential, "http://127.0.0.1:9001/package.zip", null)).StatusCode);
+			Assert.Equal(HttpStatusCode.InternalServerError, (await Deploy(Credential, "http://localhost:9002/package.zip", null)).StatusCode);
 			Assert.False(download.IsCompleted);
 		}
 

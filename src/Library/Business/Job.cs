@@ -13,13 +13,18 @@ namespace Elvaro.Deployment.API.Library.Business
 
 		public void Execute()
 		{
-			PowerShell.Download();
+			try
+			{
+				PowerShell.Download();
 
-			PowerShell.UnZip();
+				PowerShell.UnZip();
 
-			PowerShell.Invoke();
-
-			PowerShell.Flush();
+				PowerShell.Invoke();
+			}
+			finally
+			{
+				PowerShell.Flush();
+			}
 		}
 	}
 }

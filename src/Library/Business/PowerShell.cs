@@ -56,16 +56,15 @@ namespace Elvaro.Deployment.API.Library.Business
 
 		public void UnZip()
 		{
-			var compresser = new ZipFileCompresser(
+			using (var compresser = new ZipFileCompresser(
 				zipFilePath: CurrentPowerShellZipPath,
 				encryption: Ionic.Zip.EncryptionAlgorithm.PkzipWeak,
-				Password: ApplicationConfiguration.Daltato1);
-
-			compresser.ExtractAll(
-				outputPath: CurrentPowerShellDirectory,
-				action: Ionic.Zip.ExtractExistingFileAction.Throw);
-
-			compresser.Dispose();
+				Password: ApplicationConfiguration.Daltato1))
+			{
+				compresser.ExtractAll(
+					outputPath: CurrentPowerShellDirectory,
+					action: Ionic.Zip.ExtractExistingFileAction.Throw);
+			}
 		}
 
 		public void Invoke()
