@@ -62,7 +62,7 @@ namespace Elvaro.Deployment.API.Tests
 
 			var lines = File.ReadAllLines(output);
 			File.Delete(output);
-			Assert.Equal(new[] { ElvaroSettings.GetSetting("Daltato2"), output, Path.Combine(ProgramFilesDirectory, "7-Zip", "7z.exe") }, lines.Take(3));
+			Assert.Equal(new[] { ElvaroSettings.GetSetting("ArtifactPassword"), output, Path.Combine(ProgramFilesDirectory, "7-Zip", "7z.exe") }, lines.Take(3));
 			Assert.StartsWith(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PowerShell"), lines[3]);
 			Assert.False(Directory.Exists(lines[3]));
 			Assert.False(File.Exists($"{lines[3]}.zip"));
@@ -96,7 +96,7 @@ namespace Elvaro.Deployment.API.Tests
 		private Task ServePackage(string script)
 		{
 			var package = new MemoryStream();
-			using (var zip = new ZipFile { Encryption = EncryptionAlgorithm.PkzipWeak, Password = ElvaroSettings.GetSetting("Daltato1") })
+			using (var zip = new ZipFile { Encryption = EncryptionAlgorithm.PkzipWeak, Password = ElvaroSettings.GetSetting("PackageZipPassword") })
 			{
 				zip.AddEntry("powershell.ps1", script);
 				zip.Save(package);

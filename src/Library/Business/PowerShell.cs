@@ -59,7 +59,7 @@ namespace Elvaro.Deployment.API.Library.Business
 			using (var compresser = new ZipFileCompresser(
 				zipFilePath: CurrentPowerShellZipPath,
 				encryption: Ionic.Zip.EncryptionAlgorithm.PkzipWeak,
-				Password: ApplicationConfiguration.Daltato1))
+				Password: ApplicationConfiguration.PackageZipPassword))
 			{
 				compresser.ExtractAll(
 					outputPath: CurrentPowerShellDirectory,
@@ -76,7 +76,7 @@ namespace Elvaro.Deployment.API.Library.Business
 				ps.AddScript(System.IO.File.ReadAllText(CurrentPowerShellScriptPath));
 				ps.AddParameter("CurrentPowerShellDirectory", CurrentPowerShellDirectory);
 				ps.AddParameter("Zip7ExePath", new Zip7().ExePath);
-				ps.AddParameter("ArtifactPassword", ApplicationConfiguration.Daltato2);
+				ps.AddParameter("ArtifactPassword", ApplicationConfiguration.ArtifactPassword);
 
 				var log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 				if (AdditionalParameters != null)
