@@ -13,9 +13,9 @@ namespace Elvaro.Deployment.API.Library.Business
 
 		public string ProgramFilesDirectory => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ProgramFilesFolderName);
 
-		public string ProgramFilesZipZipName => $"{ProgramFilesFolderName}.zip";
+		public string ProgramFilesZipName => $"{ProgramFilesFolderName}.zip";
 
-		public string ProgramFilesZipPath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ProgramFilesZipZipName);
+		public string ProgramFilesZipPath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ProgramFilesZipName);
 
 		public string Zip7Directory => Path.Combine(ProgramFilesDirectory, Zip7FolderName);
 
